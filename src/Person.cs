@@ -129,6 +129,7 @@ public class Person : MonoBehaviour
 
     public void SetDetectedState()
     {
+        if (detect) return;
         detect = true;
         state = State.Detected;
         AddDetectedEmotion();

@@ -70,6 +70,7 @@ public class Player : MonoBehaviour
     public void StopMoving()
     {
         isStopping = true;
+        isMoving = false;
         targetX = transform.position.x;
         animator.speed = 0;
     }

@@ -240,7 +240,9 @@ public class JobTests {
         float stoppedX = PlayerX;
         Assert.True(stoppedX < 11);
         Person found = All<Person>().Single(p => Marks(p).Any());
-        Assert.All(Marks(found), m => Assert.Equal(found.transform.position + new Vector3(0, 1, 0), m.transform.position));
+        // A light that keeps touching the player reports again on each frame.
+        found.SetDetectedState();
+        Assert.Equal(found.transform.position + new Vector3(0, 1, 0), Assert.Single(Marks(found)).transform.position);
         Assert.Equal(PlayerPrefs.GetInt("HighScore2nd", 0) * 10, int.Parse(TextOf("HighScore").Replace(",", "")));
         Assert.True(PlayerPrefs.GetInt("HighScore2nd", 0) > 0);
         Do("wait 0.5");
