@@ -353,7 +353,7 @@ public class GameController : MonoBehaviour {
         if (fadeSeconds != oldFadeSeconds) {
             FadeObjects(fadeRatio);
         }
-        playerScript.Invisible = fadeSeconds > 0 ? true : false;
+        playerScript.Invisible = fadeSeconds > 0;
 
         // カメラの画面右端のx座標取得
         float worldRight = Camera.main.ViewportToWorldPoint(Vector2.one).x;
@@ -430,7 +430,7 @@ public class GameController : MonoBehaviour {
 
     // 最後の街灯が見えるか
     bool ShownLastPole(float worldRight) {
-        return worldRight < lastPoleX ? false : true;
+        return worldRight >= lastPoleX;
     }
 
     public void ClearFlashrights() {

@@ -4,7 +4,7 @@
  */
 using UnityEngine;
 
-public class HighScoreHolder :　MonoBehaviour {
+public class HighScoreHolder : MonoBehaviour {
     private const string HighScore1st = "HighScore1st";
     private const string HighScore2nd = "HighScore2nd";
     private const string HighScore3rd = "HighScore3rd";
